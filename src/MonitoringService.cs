@@ -53,8 +53,8 @@ namespace Intel.RST.HSBS.Service
         }
 
         /// <summary>
-        /// Calls OnStart directly, so the worker thread runs as in the service, but OnStop is never
-        /// called when the console exits.
+        /// Calls OnStart directly, so the worker thread runs as in the service, and OnStop once a
+        /// line is read, so the worker thread ends and the process can exit.
         /// </summary>
         public void RunAsConsole(string[] args)
         {
@@ -68,6 +68,7 @@ namespace Intel.RST.HSBS.Service
                 Thread.Sleep(waitForSync);
                 Console.WriteLine("Press any key to exit...");
                 Console.ReadLine();
+                this.OnStop();
             }
             catch (Exception exc)
             {
@@ -176,16 +177,16 @@ namespace Intel.RST.HSBS.Service
         /// </summary>
         private void CheckAndInitializeAlertManager()
         {
-            // Nothing is done while the alert manager is still connected, so events are started
-            // and pending alerts raised only once per reconnect.
-            if (!alertManager.Connected)
+            // Nothing is done while the alert manager is connected and events are processed, so
+            // events are started again once either connection comes back.
+            if (!alertManager.Connected || !eventListener.EventProcessingActive)
             {
                 alertManager.OpenConnection();
                 // The listener is given the alert manager before event processing starts.
                 eventListener.AlertManager = alertManager;
 
                 // Processing starts only when both connections are up. If the listener connects
-                // later, this block is not reached again until the alert manager is disconnected.
+                // later, this block runs again on a later pass, since processing is not active.
                 if (eventListener.Connected && alertManager.Connected)
                 {
                     eventListener.StartEventProcessing();

@@ -10,9 +10,6 @@ namespace Intel.RST.HSBS.Service
     {   
         //Member Variables
         private string name = String.Empty;
-        /// <summary>
-        /// Never assigned, so ID always returns 0.
-        /// </summary>
         private uint id;
         /// <summary>
         /// Never changed, so VolumeState always reports Undefined.
@@ -41,11 +38,10 @@ namespace Intel.RST.HSBS.Service
             Undefined
         };
 
-        /// <summary>
-        /// The arguments are ignored; Name stays empty and ID stays 0.
-        /// </summary>
         public RSTVolume(string Name,uint ID)
         {
+            name = Name;
+            id = ID;
         }   
 
         /// <summary>
