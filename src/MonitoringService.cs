@@ -85,7 +85,7 @@ namespace Intel.RST.HSBS.Service
             bool bStop = false;
 
             // Exceptions are logged and the loop continues, so a failed connect attempt is retried
-            // on the next pass instead of ending the thread.
+            // after the delay instead of ending the thread.
             while (!bStop)
             {
                 try
@@ -100,14 +100,14 @@ namespace Intel.RST.HSBS.Service
                         // Check if the alert manager connection needs to be initialized.
                         CheckAndInitializeAlertManager();
                     }
-
-                    // Check to see if the user has cancelled the action or the delay expired.
-                    bStop = this.stopEvent.WaitOne(threadDelay, true);
                 }
                 catch (Exception e)
                 {
                     EventLogger.Instance.LogException(e, 200);
                 }
+
+                // Check to see if the user has cancelled the action or the delay expired.
+                bStop = this.stopEvent.WaitOne(threadDelay, true);
             }
         }
 
