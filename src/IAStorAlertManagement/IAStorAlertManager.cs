@@ -268,8 +268,8 @@ namespace Intel.RST.HSBS.Service.IAStorAlertManagement
 		public bool OpenConnection()
 		{
 			// A failed attempt leaves connected false, so every later SetAlert retries the whole
-			// sequence. The handlers are only attached on the success path, but a failure after
-			// they are attached leaves them in place. A retry would then attach a second copy.
+			// sequence. A failure after the handlers are attached leaves them in place, so a retry
+			// removes that copy before attaching them again.
 			if (!connected)
 			{
 				try
@@ -283,6 +283,8 @@ namespace Intel.RST.HSBS.Service.IAStorAlertManagement
 					alertManager.Connect();
 
 					//register the event handler for headless server in case the connection is shut down
+					alertManager.ConnectionClosed -= alertManager_ConnectionClosed;
+					alertManager.ConnectionTimeout -= alertManager_ConnectionTimeout;
 					alertManager.ConnectionClosed += new EventHandler<EventArgs>(alertManager_ConnectionClosed);
 					alertManager.ConnectionTimeout += new EventHandler<EventArgs>(alertManager_ConnectionTimeout);
 
@@ -338,7 +340,7 @@ namespace Intel.RST.HSBS.Service.IAStorAlertManagement
 			//Remove the event handlers
 			alertManager.ConnectionClosed -= new EventHandler<EventArgs>(alertManager_ConnectionClosed);
 			// Removing through a new delegate works because delegates for the same method on the
-			// same instance compare equal. If the handlers were added twice, one copy remains.
+			// same instance compare equal.
 			alertManager.ConnectionTimeout -= new EventHandler<EventArgs>(alertManager_ConnectionTimeout);
 			// Cleared before Disconnect so that a throw from Disconnect cannot leave the flag
 			// claiming a live connection.
