@@ -29,8 +29,8 @@ namespace Intel.RST.HSBS.Service
 
         private IAStorAlertManager localAlertManager = null;
         /// <summary>
-        /// Refreshed from the data model by the Raise methods, and read by GetPortNameByPortId, so
-        /// disk names resolve against whatever model was last loaded there.
+        /// Refreshed from the data model by the Raise methods and from each volume event, and read
+        /// by GetPortNameByPortId, so disk names resolve against the model last loaded there.
         /// </summary>
         private SystemData data;
 
@@ -357,12 +357,12 @@ namespace Intel.RST.HSBS.Service
                 //Get volumes associated Physical disks
                 List<string> timeoutDisks = new List<string>();
                 uint volumeArrayId = EventInfo.Volume.ArrayId;
+                data = EventInfo.Data;
                 foreach (DiskTable disk in EventInfo.Data.Disks)
                 {
                     if (disk.ArrayId == volumeArrayId)
                     {
-                        // Resolves against the stored data field, not EventInfo.Data, so names
-                        // come from the model last loaded by a Raise method.
+                        // Resolves against the data field, which now holds EventInfo.Data.
                         diskName = GetPortNameByPortId(disk.PortId);
                         if (diskName != null)
                             timeoutDisks.Add(diskName);
@@ -588,8 +588,8 @@ namespace Intel.RST.HSBS.Service
         }
 
         /// <summary>
-        /// Returns null when no port has this id. Throws if data has not been loaded yet, since
-        /// data is only set by the Raise methods.
+        /// Returns null when no port has this id. Throws if data has not been loaded yet by a Raise
+        /// method or a volume event.
         /// </summary>
         private string GetPortNameByPortId(uint portId)
         {

@@ -101,10 +101,12 @@ namespace Intel.RST.HSBS.Service.Tests
             alertManager.SetAlert("DiskOnPort0Added", "earlier");
             alertManager.SetAlert("diskonport0added", "earlier");
 
+            // A disk of array 1 on a port that came after the connection.
+            disk += "<Port Id='1' Name='1'/><Disk PortId='1' ArrayId='1' State='Normal'/>";
             WriteStorage(dir, disk + "<Volume Name='A' ArrayId='1' State='Degraded'/><Volume Name='B' ArrayId='2' State='Verifying'/>");
-            AssertAlerts("DiskOnPort0Added", "VolumeDegraded", "VolumeVerifying", "diskonport0added");
+            AssertAlerts("DiskOnPort0Added", "DiskOnPort1Added", "VolumeDegraded", "VolumeVerifying", "diskonport0added");
 
-            // A rebuild clears the degraded volume and, matching case, the added disk of its array.
+            // A rebuild clears the degraded volume and, matching case, the added disks of its array.
             WriteStorage(dir, disk + "<Volume Name='A' ArrayId='1' State='Rebuilding'/><Volume Name='B' ArrayId='2' State='Normal'/>");
             AssertAlerts("VolumeRebuilding", "diskonport0added");
 
