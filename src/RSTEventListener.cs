@@ -161,11 +161,13 @@ namespace Intel.RST.HSBS.Service
                 this.eventProcessingActive = false;
             }
             // The service connection is closed at most once per open, guarded by the connected
-            // flag.
+            // flag. Pending alerts are raised again after the next open, since the storage
+            // system may have changed while the connection was down.
             if (true == this.connected)
             {
                 ServiceConnection.Close();
                 this.connected = false;
+                this.pendingAlertsRaised = false;
                 EventLogger.Instance.LogInformationMessage("Connection to event listener closed");
             }
             
@@ -309,8 +311,8 @@ namespace Intel.RST.HSBS.Service
         public void RaisePendingAlerts()
         {
             
-            // Runs once per listener: the flag is never reset, even after CloseConnection, so a
-            // reconnect does not raise pending alerts again.
+            // Runs once per connection: CloseConnection resets the flag, so a reconnect raises
+            // pending alerts again.
             if ((this.connected == true) && (false == this.pendingAlertsRaised))
             {
                 //clear any previously created alerts before raising volume alerts

@@ -65,6 +65,14 @@ namespace Intel.RST.HSBS.Service.Tests
             Alert suppressed = new LocalAlertManager().GetLocalAlert("IntelRSTHealthFeature", "DiskOnPort0Failed");
             Assert.True(suppressed.IsSuppressed);
             Assert.StartsWith("The disk on port 0 has failed.", suppressed.Description);
+
+            // When the driver's service comes back, the alerts follow the storage system as it is then.
+            WriteStorage(dir, "<Port Id='0' Name='0'/><Disk PortId='0' ArrayId='1' State='Offline'/>");
+            Assert.True(listener.OpenConnection());
+            listener.StartEventProcessing();
+            listener.RaisePendingAlerts();
+            listener.CloseConnection();
+            Assert.Equal(new[] { "DiskOnPort0Failed", "DiskOnPort0Offline", "VolumeFailed" }, AlertNames());
         }
 
         [Fact]
