@@ -70,8 +70,9 @@ namespace Intel.RST.HSBS.Service
                 }
                 
                 // Registered on every call, including when no model was found, so a drop of the
-                // service still triggers CloseConnection. Calling this twice adds the handler
-                // twice.
+                // service still triggers CloseConnection. An earlier copy is removed first, so
+                // repeated calls keep one handler.
+                ServiceConnection.ConnectionChanged -= ServiceConnection_ConnectionChanged;
                 ServiceConnection.ConnectionChanged += new ServiceConnection.ConnectionChangedHandler(ServiceConnection_ConnectionChanged);
                 
                 return this.connected;
@@ -146,13 +147,13 @@ namespace Intel.RST.HSBS.Service
         //shut down listener
         public void CloseConnection()
         {
+            // The connection-change handler added in OpenConnection is removed whether or not
+            // processing was active.
+            ServiceConnection.ConnectionChanged -= ServiceConnection_ConnectionChanged;
             // Unsubscribing builds new delegates over the same methods; removal matches on target
             // and method, so these detach the handlers added in StartEventProcessing.
             if (this.eventProcessingActive)
             {
-                // The connection-change handler is removed only when processing was active, so
-                // after a close without processing it stays attached.
-                ServiceConnection.ConnectionChanged -= ServiceConnection_ConnectionChanged;
                 //unsubscribe from events
                 ServiceConnection.EventSink.StorageDataChanged -= new EventHandler<StorageEventArgs>(StorageDataChangedEventHandler);
                 rstEventTranslator.DiskHandler -= new EventHandler<DiskEventArgs>(DiskEventHandler);
