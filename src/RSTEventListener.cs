@@ -358,7 +358,7 @@ namespace Intel.RST.HSBS.Service
                 string diskName = "";
 
                 //Get volumes associated Physical disks
-                List<string> timeoutDisks = new List<string>();
+                List<string> disksOnVolume = new List<string>();
                 uint volumeArrayId = EventInfo.Volume.ArrayId;
                 data = EventInfo.Data;
                 foreach (DiskTable disk in EventInfo.Data.Disks)
@@ -368,7 +368,7 @@ namespace Intel.RST.HSBS.Service
                         // Resolves against the data field, which now holds EventInfo.Data.
                         diskName = GetPortNameByPortId(disk.PortId);
                         if (diskName != null)
-                            timeoutDisks.Add(diskName);
+                            disksOnVolume.Add(diskName);
                     }
                 }
 
@@ -488,7 +488,7 @@ namespace Intel.RST.HSBS.Service
 
                 // Built only to find related alerts to clear; SetAlert below takes the message and
                 // description, not this object.
-                newAlert = new IAStorVolumeAlert(alertMessage, alertDescription, alertType, alertTypeName, EventInfo.Volume.VolumeName,timeoutDisks);
+                newAlert = new IAStorVolumeAlert(alertMessage, alertDescription, alertType, alertTypeName, EventInfo.Volume.VolumeName,disksOnVolume);
                 // Clearing runs even when no new alert follows, so a completed operation removes
                 // its started alert.
                 localAlertManager.ClearRelatedAlerts(newAlert);
